@@ -72,7 +72,7 @@ namespace KNmRetafBD
                 if (result == null)
                 {
                     // COM callers get DBNull instead of a null reference when the server returns
-                    // nothing; both retry branches keep this rule.
+                    // nothing; the retry branch keeps this rule.
                     return DBNull.Value;
                 }
                 return result;
@@ -94,15 +94,10 @@ namespace KNmRetafBD
                 }
                 return result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException te)
             {
-                InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                {
-                    return DBNull.Value;
-                }
-                return result;
+                // The server may have applied the delta before the timeout, so it is not sent again.
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -199,7 +194,7 @@ namespace KNmRetafBD
             }
             catch (System.TimeoutException te)
             {
-                // Unlike AS_GetRecords and AS_ApplyUpdates, a timeout here is not retried; the
+                // Unlike AS_GetRecords, a timeout here is not retried; the
                 // client gets the exception type name followed by the inactivity message.
                 throw new COMException(te.GetType().FullName + Message);
             }
@@ -529,14 +524,10 @@ namespace KNmRetafBD
                  pDataOUT = data_out;            
                 return a;
              }
-             catch (System.TimeoutException)
+             catch (System.TimeoutException te)
              {
-                 InicializaServer();
-                 var data_in = (object[])pDataIN;
-                 object[] data_out;
-                 int a = com.EjecutarSQL(data_in, out data_out, out pStError);
-                 pDataOUT = data_out;                           
-                 return a;
+                 // The server may have run the statement before the timeout, so it is not run again.
+                 throw new COMException(te.GetType().FullName + "  " + Message);
              }
              catch (Exception ex)
              {

@@ -1,7 +1,10 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
 using Xunit;
 
 namespace KNmRetafBD.Tests
@@ -50,6 +53,22 @@ namespace KNmRetafBD.Tests
             Assert.Equal(delta, rows);
             Assert.Equal(2, count);
             Assert.Equal("", parameters);
+        }
+
+        [Fact]
+        public void ApplyUpdates_that_times_out_is_not_sent_again()
+        {
+            var client = server.Connect();
+            var channel = (IContextChannel)typeof(KNmRetaf).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            object owner = null, parameters = "";
+            // While the server's rows are locked, the call is read but not answered in time.
+            lock (typeof(BridgeServer.BridgeService).GetField("Rows", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            {
+                Assert.Throws<COMException>(() => client.AS_ApplyUpdates("Late", new object[] { new object[] { 1 } }, 0, out _, ref owner));
+            }
+            Thread.Sleep(500);
+            Assert.Single((object[])server.Connect().AS_GetRecords("Late", -1, out _, 0, "", ref parameters, ref owner));
         }
 
         [Fact]
