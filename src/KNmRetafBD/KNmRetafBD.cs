@@ -18,7 +18,7 @@ namespace KNmRetafBD
     {
         /// <summary>
         /// One session-bound channel per instance, since the contract requires sessions. It is
-        /// replaced on every Set_Appserver, and the old channel is not closed there.
+        /// replaced on every Set_Appserver, which aborts the old channel.
         /// </summary>
         IBridgeService com;
         private object g_data_in;
@@ -57,7 +57,11 @@ namespace KNmRetafBD
              g_valueB = valueB;
              // The channel is created here and not in the constructor, so every other member needs
              // Set_Appserver first or it fails on a null channel; the values are saved for later
-             // reconnects.
+             // reconnects. The previous channel is aborted, as it may sit on a dropped connection.
+             if (this.com != null)
+             {
+                 ((System.ServiceModel.IClientChannel)this.com).Abort();
+             }
              this.com = new KactusDiscovery.ServiceWrapper<IBridgeService>(valueA, valueB).Channel;
          }
 
