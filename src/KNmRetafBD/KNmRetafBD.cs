@@ -30,7 +30,7 @@ namespace KNmRetafBD
         /// Text shown to the user when a call fails from inactivity; several handlers put it after
         /// the exception type name.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
          public KNmRetaf()
          {
 
@@ -101,7 +101,7 @@ namespace KNmRetafBD
             catch (System.TimeoutException te)
             {
                 // The server may have applied the delta before the timeout, so it is not sent again.
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -200,7 +200,7 @@ namespace KNmRetafBD
             {
                 // Unlike AS_GetRecords, a timeout here is not retried; the
                 // client gets the exception type name followed by the inactivity message.
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -224,7 +224,7 @@ namespace KNmRetafBD
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -248,7 +248,7 @@ namespace KNmRetafBD
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -272,7 +272,7 @@ namespace KNmRetafBD
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -297,7 +297,7 @@ namespace KNmRetafBD
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -369,11 +369,11 @@ namespace KNmRetafBD
             {
                 // Generic has no reconnect; both connection loss and timeout show the inactivity
                 // message so the user logs in again.
-                throw new COMException(ce.GetType().FullName + Message);
+                throw new COMException(ce.GetType().FullName + InactivityMessage);
             }
             catch (System.TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -394,11 +394,11 @@ namespace KNmRetafBD
              {
                  // This group of methods puts two spaces between the exception type name and the
                  // message, unlike the AS_ methods.
-                 throw new COMException(ce.GetType().FullName + "  " + Message);
+                 throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
              }
              catch (System.TimeoutException te)
              {
-                 throw new COMException(te.GetType().FullName + "  " + Message);
+                 throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
              }
              catch (Exception ex)
              {
@@ -417,11 +417,11 @@ namespace KNmRetafBD
              }
              catch (System.ServiceModel.CommunicationException ce)
              {
-                 throw new COMException(ce.GetType().FullName + "  " + Message);
+                 throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
              }
              catch (System.TimeoutException te)
              {
-                 throw new COMException(te.GetType().FullName + "  " + Message);
+                 throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
              }
              catch (Exception ex)
              {
@@ -443,11 +443,11 @@ namespace KNmRetafBD
              }
              catch (System.ServiceModel.CommunicationException ce)
              {
-                 throw new COMException(ce.GetType().FullName + "  " + Message);
+                 throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
              }
              catch (System.TimeoutException te)
              {
-                 throw new COMException(te.GetType().FullName + "  " + Message);
+                 throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
              }
              catch (Exception ex)
              {
@@ -468,11 +468,11 @@ namespace KNmRetafBD
              }
              catch (System.ServiceModel.CommunicationException ce)
              {
-                 throw new COMException(ce.GetType().FullName + "  " + Message);
+                 throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
              }
              catch (System.TimeoutException te)
              {
-                 throw new COMException(te.GetType().FullName + "  " + Message);
+                 throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
              }
              catch (Exception ex)
              {
@@ -492,11 +492,11 @@ namespace KNmRetafBD
              }
              catch (System.ServiceModel.CommunicationException ce)
              {
-                 throw new COMException(ce.GetType().FullName + "  " + Message);
+                 throw new COMException(ce.GetType().FullName + "  " + InactivityMessage);
              }
              catch (System.TimeoutException te)
              {
-                 throw new COMException(te.GetType().FullName + "  " + Message);
+                 throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
              }
              catch (Exception ex)
              {
@@ -531,7 +531,7 @@ namespace KNmRetafBD
              catch (System.TimeoutException te)
              {
                  // The server may have run the statement before the timeout, so it is not run again.
-                 throw new COMException(te.GetType().FullName + "  " + Message);
+                 throw new COMException(te.GetType().FullName + "  " + InactivityMessage);
              }
              catch (Exception ex)
              {
