@@ -62,7 +62,7 @@ namespace KNmRetafBD
              {
                  ((System.ServiceModel.IClientChannel)this.com).Abort();
              }
-             this.com = new KactusDiscovery.ServiceWrapper<IBridgeService>(valueA, valueB).Channel;
+             this.com = new ServiceWrapper<IBridgeService>(valueA, valueB).Channel;
          }
 
         
@@ -121,10 +121,8 @@ namespace KNmRetafBD
                 Params = "";
             }
             object[] v_params;
-            // Params was already replaced by "" when it was DBNull, so the DBNull test never
-            // changes the result; any non-array value, including null, is wrapped as a
-            // single-element array.
-            if (Params is object[] && !(Params is DBNull))
+            // Any non-array value, including null, is wrapped as a single-element array.
+            if (Params is object[])
             {
                 v_params = (object[])Params;
             }
@@ -459,8 +457,7 @@ namespace KNmRetafBD
              try
              {
                  var data_in = (object[])pDataIN;
-                 int a = com.GenerarRMT(data_in);
-                 return a;
+                 return com.GenerarRMT(data_in);
              }
              catch (System.ServiceModel.FaultException fe)
              {
