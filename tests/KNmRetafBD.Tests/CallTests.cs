@@ -9,11 +9,11 @@ using Xunit;
 
 namespace KNmRetafBD.Tests
 {
-    public class JobTests : IClassFixture<ActiveServer>
+    public class CallTests : IClassFixture<ActiveServer>
     {
         readonly ActiveServer server;
 
-        public JobTests(ActiveServer server) => this.server = server;
+        public CallTests(ActiveServer server) => this.server = server;
 
         [Fact]
         public void Login_accepts_the_server_user_and_returns_1_with_the_refusal_otherwise()
